@@ -1,0 +1,20 @@
+/*
+ * Unity uses this editor whenever a Portal component is inspected.
+ */
+using UnityEngine;
+using UnityEditor;
+
+[CustomEditor(typeof(Portal))]
+public class PortalEditorHelper : Editor
+{
+
+    public override void OnInspectorGUI()
+    {
+        // Without this call the override would leave the inspector empty.
+        DrawDefaultInspector();
+    }
+
+    public void OnSceneGUI()
+    {
+    }
+}

@@ -14,7 +14,7 @@ public class CollisionTest : MonoBehaviour
 	public void Update () 
 	{
 		oldVelocity = rigidbody.velocity;
-		oldAVelocity = rigidbody.velocity;
+		oldAVelocity = rigidbody.angularVelocity;
 	}
 	
 	public void OnCollisionEnter(Collision c)

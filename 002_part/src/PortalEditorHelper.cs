@@ -2,18 +2,9 @@ using UnityEngine;
 using UnityEditor;
 
 
-[CustomEditor(typeof(Portal))]
-public class PortalEditorHelper: Editor {
+public partial class PortalEditorHelper: Editor {
 
 	Portal self {
 		get { return (target as Portal); }
-	}
-
-	public override void OnInspectorGUI() {
-		DrawDefaultInspector();
-	}
-
-	void OnSceneGUI () {
-
 	}
 }

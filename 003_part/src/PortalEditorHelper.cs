@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEditor;
 
 [CustomEditor(typeof(Portal))]
-public class PortalEditorHelper : Editor
+public partial class PortalEditorHelper : Editor
 {
 
     public override void OnInspectorGUI()

@@ -1,10 +1,7 @@
-/*
- * The start: builds scenes of the project's scripts in code, runs their frames on the engine's
- * stand-in (stubs/UnityEngine) and prints what each script did.
- */
+// The start: scenes of the project's scripts built in code, run on the engine's stand-in, printed.
 using System;
-using UnityEngine;
 using UnityEditor;
+using UnityEngine;
 
 public static class Program {
 	public static BoxCollider Box(string name, Vector3 position, Vector3 size) {
@@ -14,7 +11,7 @@ public static class Program {
 		return box;
 	}
 
-	// A at the origin facing +z, B at (10, 0, 0) facing +x, each with a trigger box.
+	// A at the origin facing +z, B at (10, 0, 0) facing +x, each with a trigger.
 	public static Portal[] Pair() {
 		var portals = new Portal[2];
 		for (int i = 0; i < 2; i++) {
@@ -28,64 +25,57 @@ public static class Program {
 		return portals;
 	}
 
-	public static PortalableObject Cube(Vector3 position, Vector3 velocity) {
+	public static PortalableObject Cube(Vector3 position, Vector3 velocity, bool gravity = true) {
 		var box = Box("Cube", position, new Vector3(1, 1, 1));
+		if (!gravity) box.gameObject.AddComponent<Rigidbody>().useGravity = false;
 		box.gameObject.AddComponent<Renderer>();
 		var cube = box.gameObject.AddComponent<PortalableObject>();
 		cube.SetVelocity(velocity);
 		return cube;
 	}
 
-	static string Show(PortalableObject o) {
-		return o ? o.gameObject + " at " + o.transform.position + " moving " + o.rigidbody.velocity : "none";
+	// A body with a CollisionTest, sent at a wall.
+	public static Rigidbody Body() {
+		var body = Box("Body", new Vector3(30, 0, 3), new Vector3(1, 1, 1)).gameObject.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		body.gameObject.AddComponent<CollisionTest>();
+		Box("Wall", new Vector3(30, 0, 0), new Vector3(4, 4, 0.5f));
+		return body;
 	}
 
+	static string Show(PortalableObject o) => o ? o.transform.position + " " + o.rigidbody.velocity : "none";
+
 	public static void Main() {
-		Console.WriteLine("Cube through the portals, selected:");
 		Portal[] portals = Pair();
 		PortalableObject cube = Cube(new Vector3(0, 0.5f, 3), new Vector3(0, 0, -8));
 		GameManager.selectedObject = cube.gameObject;
-		var body = Box("Body", new Vector3(30, 0, 3), new Vector3(1, 1, 1)).gameObject;
-		body.AddComponent<Rigidbody>().useGravity = false;
-		body.AddComponent<CollisionTest>();
-		Box("Wall", new Vector3(30, 0, 0), new Vector3(4, 4, 0.5f));
+		Rigidbody body = Body();
 		var rotating = new GameObject("Rotating").AddComponent<Rotating>();
 		var audio = new GameObject("Audio").AddComponent<AudioTest>();
 		audio.frequencies = new float[] { 440, 660 };
+		Console.WriteLine("Frame: cube position velocity gravity _planePos | clone | selected; A moves up at 15, SetVelocity at 16");
 		for (int f = 1; f <= 30; f++) {
-			if (f == 15) {
-				portals[0].transform.position += new Vector3(0, 0.2f, 0);
-				Console.WriteLine("Portal A moved up by 0.2");
-			}
-			if (f == 16) {
-				cube.SetVelocity(new Vector3(0, 0, -6));
-				Console.WriteLine("SetVelocity (0, 0, -6): clone {0}", Show(cube.Other));
-			}
+			if (f == 15) portals[0].transform.position += new Vector3(0, 0.2f, 0);
+			if (f == 16) cube.SetVelocity(new Vector3(0, 0, -6));
 			Engine.Run(1);
-			if (f >= 12)
-				Console.WriteLine("{0}: {1}, gravity {2}, _planePos {3} | clone: {4} | selected: {5}", f, Show(cube), cube.rigidbody.useGravity,
-					cube.renderer.material.GetVector("_planePos"), Show(cube.Other), GameManager.selectedObject ? GameManager.selectedObject.name : "none");
+			if (f > 11) Console.WriteLine("{0}: {1} {2} {3} | {4} | {5}", f, Show(cube), cube.rigidbody.useGravity, cube.renderer.material.GetVector("_planePos"),
+				Show(cube.Other), GameManager.selectedObject ? GameManager.selectedObject.name : "none");
 		}
-		Console.WriteLine("Body through the wall: at {0}, velocity {1}, angular {2}", body.transform.position, body.GetComponent<Rigidbody>().velocity, body.GetComponent<Rigidbody>().angularVelocity);
-		Console.WriteLine("Rotating at time {0:F2}: up {1}", Time.time, rotating.transform.up);
-		Console.WriteLine("Audio: source playing {0}, phases {1:F2} and {2:F2}", audio.GetComponent<AudioSource>().isPlaying, audio.offsets[0], audio.offsets[1]);
+		Console.WriteLine("Body through the wall: {0} {1}; rotating up: {2}; audio: {3} {4}", body.velocity, body.angularVelocity, rotating.transform.up,
+			audio.GetComponent<AudioSource>().isPlaying, string.Join(" ", audio.offsets));
 
 		Engine.Clear();
 		Pair();
-		cube = Cube(new Vector3(0, 0, 1.6f), new Vector3(0, 0, -150));
-		cube.rigidbody.useGravity = false;
+		cube = Cube(new Vector3(0, 0, 1.6f), new Vector3(0, 0, -150), false);
 		Engine.Run(1);
-		Console.WriteLine("A step over A's trigger: {0}", Show(cube));
+		Console.WriteLine("Stepped over A's trigger: {0}", Show(cube));
 
 		Engine.Clear();
 		portals = Pair();
 		Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
-		cube = Cube(new Vector3(0, 0, 1.1f), new Vector3(0, 0, -4));
-		cube.rigidbody.useGravity = false;
+		cube = Cube(new Vector3(0, 0, 1.1f), new Vector3(0, 0, -4), false);
 		Engine.Run(3);
-		Console.WriteLine("Clone blocked behind B: {0} | clone {1}", Show(cube), Show(cube.Other));
-
-		Console.WriteLine("Inspector of portal A:");
+		Console.WriteLine("Clone blocked behind B: {0} | {1}", Show(cube), Show(cube.Other));
 		Editor.CreateEditor(portals[0]).OnInspectorGUI();
 	}
 }

@@ -1,6 +1,6 @@
 /*
- * One of a linked pair: what goes into this portal's front comes out of MyTarget's front,
- * turned half about up and scaled by the ratio of the two portals' sizes.
+ * What enters this portal's front comes out of MyTarget's front, turned half about up
+ * and scaled by the ratio of the two portals' sizes.
  */
 using UnityEngine;
 
@@ -11,13 +11,17 @@ public class Portal : MonoBehaviour {
 		return DistanceFrom(point) > 0;
 	}
 
-	// Signed distance to the portal's plane, positive on its front.
+	// Signed distance to the portal's plane, positive in front.
 	public float DistanceFrom(Vector3 point) {
 		return Vector3.Dot(point - transform.position, transform.forward);
 	}
 
+	Quaternion Turn {
+		get { return MyTarget.transform.rotation * Quaternion.Euler(0, 180, 0) * Quaternion.Inverse(transform.rotation); }
+	}
+
 	public Vector3 PortalDir(Vector3 dir) {
-		return MyTarget.transform.rotation * (Quaternion.Euler(0, 180, 0) * (Quaternion.Inverse(transform.rotation) * dir));
+		return Turn * dir;
 	}
 
 	public float PortalScalar(float f) {
@@ -30,7 +34,7 @@ public class Portal : MonoBehaviour {
 
 	public void PortalTransform(Transform from, Transform to) {
 		to.position = PortalVector(from.position);
-		to.rotation = MyTarget.transform.rotation * Quaternion.Euler(0, 180, 0) * Quaternion.Inverse(transform.rotation) * from.rotation;
+		to.rotation = Turn * from.rotation;
 		to.localScale = from.localScale * PortalScalar(1);
 	}
 }

@@ -1,4 +1,4 @@
-// The start: scenes of the project's scripts built in code, run on the engine's stand-in, printed.
+// The start: scenes built in code, run on the engine's stand-in and printed.
 using System;
 using UnityEditor;
 using UnityEngine;
@@ -25,9 +25,8 @@ public static class Program {
 		return portals;
 	}
 
-	public static PortalableObject Cube(Vector3 position, Vector3 velocity, bool gravity = true) {
+	public static PortalableObject Cube(Vector3 position, Vector3 velocity) {
 		var box = Box("Cube", position, new Vector3(1, 1, 1));
-		if (!gravity) box.gameObject.AddComponent<Rigidbody>().useGravity = false;
 		box.gameObject.AddComponent<Renderer>();
 		var cube = box.gameObject.AddComponent<PortalableObject>();
 		cube.SetVelocity(velocity);
@@ -53,7 +52,7 @@ public static class Program {
 		var rotating = new GameObject("Rotating").AddComponent<Rotating>();
 		var audio = new GameObject("Audio").AddComponent<AudioTest>();
 		audio.frequencies = new float[] { 440, 660 };
-		Console.WriteLine("Frame: cube position velocity gravity _planePos | clone | selected; A moves up at 15, SetVelocity at 16");
+		Console.WriteLine("Frame: cube, gravity, _planePos | clone | selected; A moves at 15, SetVelocity at 16");
 		for (int f = 1; f <= 30; f++) {
 			if (f == 15) portals[0].transform.position += new Vector3(0, 0.2f, 0);
 			if (f == 16) cube.SetVelocity(new Vector3(0, 0, -6));
@@ -61,19 +60,19 @@ public static class Program {
 			if (f > 11) Console.WriteLine("{0}: {1} {2} {3} | {4} | {5}", f, Show(cube), cube.rigidbody.useGravity, cube.renderer.material.GetVector("_planePos"),
 				Show(cube.Other), GameManager.selectedObject ? GameManager.selectedObject.name : "none");
 		}
-		Console.WriteLine("Body through the wall: {0} {1}; rotating up: {2}; audio: {3} {4}", body.velocity, body.angularVelocity, rotating.transform.up,
+		Console.WriteLine("Body: {0} {1}; rotating up: {2}; audio: {3} {4}", body.velocity, body.angularVelocity, rotating.transform.up,
 			audio.GetComponent<AudioSource>().isPlaying, string.Join(" ", audio.offsets));
 
 		Engine.Clear();
 		Pair();
-		cube = Cube(new Vector3(0, 0, 1.6f), new Vector3(0, 0, -150), false);
+		cube = Cube(new Vector3(0, 0, 1.6f), new Vector3(0, 0, -150));
 		Engine.Run(1);
 		Console.WriteLine("Stepped over A's trigger: {0}", Show(cube));
 
 		Engine.Clear();
 		portals = Pair();
 		Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
-		cube = Cube(new Vector3(0, 0, 1.1f), new Vector3(0, 0, -4), false);
+		cube = Cube(new Vector3(0, 0, 1.1f), new Vector3(0, 0, -4));
 		Engine.Run(3);
 		Console.WriteLine("Clone blocked behind B: {0} | {1}", Show(cube), Show(cube.Other));
 		Editor.CreateEditor(portals[0]).OnInspectorGUI();

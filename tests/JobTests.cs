@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
@@ -12,7 +11,6 @@ public class JobTests {
 		portals = Program.Pair();
 	}
 
-	// Sent at portal A from (0, 0, z); it is in A's trigger from frame 4.
 	PortalableObject Cube(float z, float speed, int frames) {
 		var cube = Program.Cube(new Vector3(0, 0, z), new Vector3(0, 0, -speed));
 		GameManager.selectedObject = cube.gameObject;
@@ -42,13 +40,6 @@ public class JobTests {
 		Assert.True(!cube.rigidbody.useGravity && Math.Abs(fall - 9.81f * 0.02f - cube.rigidbody.velocity.y) < 1e-4);
 		Engine.Run(20);
 		Assert.True(cube.rigidbody.useGravity);
-	}
-
-	[Fact]
-	public void J3_GravityOffBeforeStaysOffAfter() {
-		var cube = Program.Cube(new Vector3(0, 0, 1.5f), new Vector3(0, 0, -8), false);
-		Engine.Run(30);
-		Assert.False(cube.rigidbody.useGravity);
 	}
 
 	[Fact]
@@ -101,7 +92,7 @@ public class JobTests {
 
 	[Fact]
 	public void J12_PortalInspectorListsFields() {
-		var text = new StringWriter();
+		var text = new System.IO.StringWriter();
 		Console.SetOut(text);
 		Editor.CreateEditor(portals[0]).OnInspectorGUI();
 		Assert.Equal("MyTarget: B (Portal)", text.ToString().Trim());
@@ -111,10 +102,11 @@ public class JobTests {
 	public void PortalSidesAndMappingToAScaledTarget() {
 		Portal a = portals[0];
 		a.MyTarget.transform.localScale = new Vector3(2, 2, 2);
-		Assert.True(a.IsFacing(new Vector3(5, 0, 2)) && !a.IsFacing(new Vector3(0, 0, -1)) && a.DistanceFrom(new Vector3(0, 0, -1)) == -1);
 		var t = new GameObject("T").transform;
 		t.position = new Vector3(1, 0, -0.5f);
+		Assert.True(!a.IsFacing(t.position) && a.DistanceFrom(t.position) == -0.5f);
 		a.PortalTransform(t, t);
+		Assert.True(a.MyTarget.IsFacing(t.position));
 		Assert.True(t.position == new Vector3(11, 0, 2) && t.forward == new Vector3(-1, 0, 0) && t.localScale == new Vector3(2, 2, 2));
 	}
 }

@@ -1,7 +1,4 @@
-/*
- * What enters this portal's front comes out of MyTarget's front, turned half about up
- * and scaled by the ratio of the two portals' sizes.
- */
+// What enters this portal's front comes out of MyTarget's, turned half about up and scaled.
 using UnityEngine;
 
 public class Portal : MonoBehaviour {

@@ -102,7 +102,7 @@ namespace UnityEngine {
 		public Renderer renderer => GetComponent<Renderer>();
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public Component GetComponent(string type) => gameObject.GetComponent(type);
-		public override string ToString() => gameObject.name + " (" + GetType().Name + ")";
+		public override string ToString() => $"{gameObject.name} ({GetType().Name})";
 	}
 
 	public class MonoBehaviour : Component {
@@ -136,7 +136,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// Every collider here is a box of `size`, scaled and turned with its object.
+	// Boxes, scaled and turned with their objects
 	public class Collider : Component {
 		public bool isTrigger;
 		public Vector3 size = new Vector3(1, 1, 1);
@@ -176,7 +176,7 @@ namespace UnityEngine {
 	}
 
 	public static class Resources {
-		// A material's colours, from Resources/<path>.mat beside the program
+		// From Resources/<path>.mat beside the program
 		public static Object Load(string path) {
 			var m = new Material();
 			foreach (Match p in Regex.Matches(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".mat")), @"- (\w+): \{r: (\S+), g: (\S+), b: (\S+),")) {
@@ -279,7 +279,7 @@ namespace UnityEditor {
 		public void DrawDefaultInspector() {
 			foreach (var f in target.GetType().GetFields()) Console.WriteLine(f.Name + ": " + f.GetValue(target));
 		}
-		// The editor registered for the target's class, else the default one
+		// The editor registered for the target's class
 		public static Editor CreateEditor(UnityEngine.Object target) {
 			var editor = (Editor)Activator.CreateInstance(target.GetType().Assembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<CustomEditor>()?.inspectedType == target.GetType()) ?? typeof(Editor));
 			editor.target = target;

@@ -66,10 +66,10 @@ public class JobTests {
 	public void J9_AudioBlocksContinueTheSinesAndResizeResets() {
 		var audio = new GameObject("Audio").AddComponent<AudioTest>();
 		audio.frequencies = new float[] { 440, 660 };
-		Engine.Run(1);
+		Engine.Run(2);
 		var block = new float[9];
 		audio.OnAudioFilterRead(block, 1);
-		double t = 2 * Math.PI * 1032 / 44100;
+		double t = 2 * Math.PI * 2056 / 44100;
 		Assert.Equal(Math.Sin(440 * t) + Math.Sin(660 * t), block[8], 3);
 		audio.frequencies = new float[3];
 		Engine.Run(1);

@@ -74,7 +74,7 @@ namespace UnityEngine {
 
 	public class GameObject : Object {
 		public string name;
-		internal List<Component> components = new List<Component>();
+		internal List<Component> components = new();
 		public Transform transform => (Transform)components[0];
 		public GameObject(string name) {
 			this.name = name;
@@ -194,7 +194,8 @@ namespace UnityEngine {
 		public static void IgnoreCollision(Collider a, Collider b) => ignored.UnionWith(new[] { (a, b), (b, a) });
 
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => Engine.All<Collider>().Where(c => {
-			N.Vector3 d = direction.normalized.n, lo = (c.bounds.min.n - origin.n) / d, hi = (c.bounds.max.n - origin.n) / d, near = N.Vector3.Min(lo, hi), far = N.Vector3.Max(lo, hi);
+			Bounds b = c.bounds;
+			N.Vector3 d = direction.normalized.n, lo = (b.min.n - origin.n) / d, hi = (b.max.n - origin.n) / d, near = N.Vector3.Min(lo, hi), far = N.Vector3.Max(lo, hi);
 			return Math.Max(0, Math.Max(near.X, Math.Max(near.Y, near.Z))) <= Math.Min(maxDistance, Math.Min(far.X, Math.Min(far.Y, far.Z)));
 		}).Select(c => new RaycastHit { collider = c }).ToArray();
 
@@ -206,10 +207,11 @@ namespace UnityEngine {
 				r.transform.position += r.velocity * dt;
 			}
 			var all = Engine.All<Collider>();
+			var bounds = all.ToDictionary(c => c, c => c.bounds);
 			var now = new HashSet<(Collider, Collider)>();
 			foreach (var a in all)
 				foreach (var b in all.Skip(all.IndexOf(a) + 1))
-					if ((a.rigidbody || b.rigidbody) && !ignored.Contains((a, b)) && a.bounds.Intersects(b.bounds))
+					if ((a.rigidbody || b.rigidbody) && !ignored.Contains((a, b)) && bounds[a].Intersects(bounds[b]))
 						now.Add((a, b));
 			foreach (var p in now) Contact(p, contacts.Contains(p) ? "Stay" : "Enter");
 			foreach (var p in contacts.Where(p => !now.Contains(p) && p.Item1 && p.Item2)) Contact(p, "Exit");

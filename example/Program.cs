@@ -63,18 +63,6 @@ public static class Program {
 		Console.WriteLine("Body: {0} {1}; rotating up: {2}; audio: {3} {4}", body.velocity, body.angularVelocity, rotating.transform.up,
 			audio.GetComponent<AudioSource>().isPlaying, string.Join(" ", audio.offsets));
 
-		Engine.Clear();
-		Pair();
-		cube = Cube(new Vector3(0, 0, 1.6f), new Vector3(0, 0, -150));
-		Engine.Run(1);
-		Console.WriteLine("Stepped over A's trigger: {0}", Show(cube));
-
-		Engine.Clear();
-		portals = Pair();
-		Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
-		cube = Cube(new Vector3(0, 0, 1.1f), new Vector3(0, 0, -4));
-		Engine.Run(3);
-		Console.WriteLine("Clone blocked behind B: {0} | {1}", Show(cube), Show(cube.Other));
 		Editor.CreateEditor(portals[0]).OnInspectorGUI();
 	}
 }

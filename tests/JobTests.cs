@@ -28,8 +28,9 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J2_StepOverTriggerIsPorted() {
+	public void J2_StepOverTriggerOrCrossingWithinOneStepIsPorted() {
 		Assert.Equal(11.4f, Cube(1.6f, 150, 1).transform.position.x, 3);
+		Assert.True(Cube(1.5f, 80, 2).transform.position.x > 10);
 	}
 
 	[Fact]
@@ -43,10 +44,16 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J4_BlockedCloneStopsCube() {
-		Program.Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
+	public void J4_BlockedCloneStopsCubeUntilTheBlockGoes() {
+		var block = Program.Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
 		var cube = Cube(1.1f, 4, 3);
 		Assert.True(cube.rigidbody.velocity == Vector3.zero && cube.transform.position == portals[1].PortalVector(cube.Other.transform.position));
+		Engine.Run(1);
+		block.transform.position += new Vector3(0, 9, 0);
+		Engine.Run(1);
+		cube.rigidbody.velocity = new Vector3(0, 0, -1);
+		Engine.Run(1);
+		Assert.Equal(-1, cube.rigidbody.velocity.z, 3);
 	}
 
 	[Fact]
@@ -67,10 +74,11 @@ public class JobTests {
 		var audio = new GameObject("Audio").AddComponent<AudioTest>();
 		audio.frequencies = new float[] { 440, 660 };
 		Engine.Run(2);
-		var block = new float[9];
-		audio.OnAudioFilterRead(block, 1);
-		double t = 2 * Math.PI * 2056 / 44100;
-		Assert.Equal(Math.Sin(440 * t) + Math.Sin(660 * t), block[8], 3);
+		var block = new float[18];
+		audio.OnAudioFilterRead(block, 2);
+		audio.OnAudioFilterRead(block, 2);
+		double t = 2 * Math.PI * 2065 / 44100;
+		Assert.Equal(Math.Sin(440 * t) + Math.Sin(660 * t), block[17], 3);
 		audio.frequencies = new float[3];
 		Engine.Run(1);
 		Assert.Equal(new float[3], audio.offsets);

@@ -34,12 +34,12 @@ public class AudioTest : MonoBehaviour {
 		//Build as many sines as there are frequencies.
 		for (var j = 0; j < frequencies.Length; j++) {
 			for (var i = 0; i < data.Length; i++) {
-				// offsets[j] is then advanced by the block length, so the next block continues
+				// offsets[j] is then advanced by the frames in the block, so the next block continues
 				// each wave.
-				data[i] += Mathf.Sin(offsets[j] + 2 * Mathf.PI * frequencies[j] * i / 44100);
+				data[i] += Mathf.Sin(offsets[j] + 2 * Mathf.PI * frequencies[j] * (i / channels) / 44100);
 			}
 			//Save the offset so we uniformly fill the chosen frequency
-			offsets[j] += 2 * Mathf.PI * frequencies[j] * data.Length / 44100;
+			offsets[j] += 2 * Mathf.PI * frequencies[j] * data.Length / channels / 44100;
 		}
 	}
 }

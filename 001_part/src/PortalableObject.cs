@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public class PortalableObject : MonoBehaviour {
-	private readonly List<Collision> collisions = new List<Collision>();
+	private readonly List<Collider> collisions = new List<Collider>();
 	private Vector3 lastPos;
 	private PortalableObject clone;
 	private bool isClone;
@@ -54,12 +54,12 @@ public class PortalableObject : MonoBehaviour {
 		
 		if(currentPortal) {
 			InPortal(currentPortal);
-			if(collisions.Count > 0 || clone.collisions.Count > 0) {
+			if(collisions.Count > 0 || clone && clone.collisions.Count > 0) {
 				SyncCollisions();
 			}
             rigidbody.useGravity = false;
 			
-			if(currentPortal.transform.position != oldPortalPos || !currentPortal.transform.rotation.Equals(oldPortalRot)) {
+			if(clone && (currentPortal.transform.position != oldPortalPos || !currentPortal.transform.rotation.Equals(oldPortalRot))) {
 				PortalObject(currentPortal, clone);
 			}
 			
@@ -220,21 +220,19 @@ public class PortalableObject : MonoBehaviour {
 	}
 	
 	public void OnCollisionStay(Collision coll) {
-		if(currentPortal) {
-			collisions.Add(coll);
+		if(currentPortal && !collisions.Contains(coll.collider)) {
+			collisions.Add(coll.collider);
 		}
 	}
 	
 	public void OnCollisionEnter(Collision coll) {
 		if(currentPortal) {
-			collisions.Add(coll);
+			collisions.Add(coll.collider);
 		}
 	}
 	
 	public void OnCollisionExit(Collision coll) {
-		if(currentPortal) {
-			collisions.Add(coll);
-		}
+		collisions.Remove(coll.collider);
 	}
 	
 	public void OnTriggerEnter(Collider other)

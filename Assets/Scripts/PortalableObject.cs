@@ -242,8 +242,8 @@ public class PortalableObject : MonoBehaviour {
 		
 		if(other.gameObject.GetComponent("Portal")) {
 			if(currentPortal != (other.gameObject.GetComponent("Portal") as Portal)) {
-				oldPortalPos = (other.gameObject.GetComponent("Portal") as Portal).transform.position;
-				oldPortalRot = (other.gameObject.GetComponent("Portal") as Portal).transform.rotation;
+				oldPortalPos = other.gameObject.GetComponent("Portal").transform.position;
+				oldPortalRot = other.gameObject.GetComponent("Portal").transform.rotation;
 			}
 			currentPortal = other.gameObject.GetComponent("Portal") as Portal;
 		}
@@ -256,8 +256,8 @@ public class PortalableObject : MonoBehaviour {
 		
 		if(other.gameObject.GetComponent("Portal")) {
 			if(currentPortal != (other.gameObject.GetComponent("Portal") as Portal)) {
-				oldPortalPos = (other.gameObject.GetComponent("Portal") as Portal).transform.position;
-				oldPortalRot = (other.gameObject.GetComponent("Portal") as Portal).transform.rotation;
+				oldPortalPos = other.gameObject.GetComponent("Portal").transform.position;
+				oldPortalRot = other.gameObject.GetComponent("Portal").transform.rotation;
 			}
 			currentPortal = other.gameObject.GetComponent("Portal") as Portal;
 		}

@@ -19,7 +19,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J1_J7_CubeComesOutOfBWithSelectionOnCloneThenCloneGoes() {
+	public void CubeComesOutOfBWithSelectionOnCloneThenCloneGoes() {
 		var cube = Cube(1.5f, 8, 10);
 		Assert.True(cube.transform.position.x > 10 && cube.rigidbody.velocity.x > 7.99f && cube.Other.transform.position.z < 0);
 		Assert.Equal(cube.Other.gameObject, GameManager.selectedObject);
@@ -28,13 +28,13 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J2_StepOverTriggerOrCrossingWithinOneStepIsPorted() {
+	public void StepOverTriggerOrCrossingWithinOneStepIsPorted() {
 		Assert.Equal(11.4f, Cube(1.6f, 150, 1).transform.position.x, 3);
 		Assert.True(Cube(1.5f, 80, 2).transform.position.x > 10);
 	}
 
 	[Fact]
-	public void J3_GravityIsForcedNearPortalAndRestoredAfter() {
+	public void GravityIsForcedNearPortalAndRestoredAfter() {
 		var cube = Cube(1.5f, 8, 5);
 		float fall = cube.rigidbody.velocity.y;
 		Engine.Run(1);
@@ -44,7 +44,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J4_BlockedCloneStopsCubeUntilTheBlockGoes() {
+	public void BlockedCloneStopsCubeUntilTheBlockGoes() {
 		var block = Program.Box("Block", new Vector3(8.5f, 0, 0), new Vector3(1, 3, 3));
 		var cube = Cube(1.1f, 4, 3);
 		Assert.True(cube.rigidbody.velocity == Vector3.zero && cube.transform.position == portals[1].PortalVector(cube.Other.transform.position));
@@ -57,7 +57,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J5_J6_J8_VelocityClipPlaneAndMovedPortalReachTheClone() {
+	public void VelocityClipPlaneAndMovedPortalReachTheClone() {
 		var cube = Cube(1.5f, 8, 5);
 		Assert.True(cube.renderer.material.GetVector("_planeNorm") == new Vector3(0, 0, -1));
 		cube.SetVelocity(new Vector3(0, 1, -3));
@@ -70,7 +70,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J9_AudioBlocksContinueTheSinesAndResizeResets() {
+	public void AudioBlocksContinueTheSinesAndResizeResets() {
 		var audio = new GameObject("Audio").AddComponent<AudioTest>();
 		audio.frequencies = new float[] { 440, 660 };
 		Engine.Run(2);
@@ -85,21 +85,21 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void J10_BodyPassesWallKeepingVelocities() {
+	public void BodyPassesWallKeepingVelocities() {
 		var body = Program.Body();
 		Engine.Run(20);
 		Assert.True(body.transform.position.z < -1 && body.velocity == new Vector3(0, 0, -20) && body.angularVelocity == Vector3.zero);
 	}
 
 	[Fact]
-	public void J11_RotatesWithTime() {
+	public void RotatesWithTime() {
 		var rotating = new GameObject("Rotating").AddComponent<Rotating>();
 		Engine.Run(7);
 		Assert.True(rotating.transform.up == Quaternion.Euler(Mathf.Sin(0.014f) * 360, 0, 0) * new Vector3(0, 1, 0));
 	}
 
 	[Fact]
-	public void J12_PortalInspectorListsFields() {
+	public void PortalInspectorListsFields() {
 		var text = new System.IO.StringWriter();
 		Console.SetOut(text);
 		Editor.CreateEditor(portals[0]).OnInspectorGUI();

@@ -3,7 +3,7 @@ using UnityEngine;
 public class CollisionTest : MonoBehaviour 
 {
 	private Vector3 oldVelocity;
-	private Vector3 oldAVelocity;
+	private Vector3 oldAngularVelocity;
 	
 	public void Start () 
 	{
@@ -14,7 +14,7 @@ public class CollisionTest : MonoBehaviour
 	public void Update () 
 	{
 		oldVelocity = rigidbody.velocity;
-		oldAVelocity = rigidbody.angularVelocity;
+		oldAngularVelocity = rigidbody.angularVelocity;
 	}
 	
 	public void OnCollisionEnter(Collision c)
@@ -22,7 +22,7 @@ public class CollisionTest : MonoBehaviour
         Physics.IgnoreCollision(collider, c.collider);
 		
 		rigidbody.velocity = oldVelocity;
-		rigidbody.angularVelocity = oldAVelocity;
+		rigidbody.angularVelocity = oldAngularVelocity;
 	}
 	
 	public void OnCollisionStay(Collision c)

@@ -1,4 +1,4 @@
-// What enters this portal's front comes out of MyTarget's, turned half about up and scaled.
+// What enters this portal's front comes out of MyTarget's, turned half a turn about up and scaled.
 using UnityEngine;
 
 public class Portal : MonoBehaviour {
